@@ -1,0 +1,11 @@
+namespace AutoVersion.Task
+{
+    public enum VersionGenerationMode
+    {
+        LastCommitTimePatch,
+        CurrentTimePatch,
+        CommitsCountPatch,
+        LastCommitTimeFullVersion,
+        CurrentTimeTimeFullVersion
+    }
+}
