@@ -30,17 +30,19 @@ namespace AutoVersion.Task.Tests
 
         static int HoursSince2026() => (int)((DateTime.UtcNow - new DateTime(2026, 1, 1)).TotalSeconds / 3600);
 
-        [Fact]
-        public void LastCommitTimePatch_CountsPeriodsFromReferenceDateToLastCommit()
+        [Theory]
+        [InlineData("LastCommitTimePatch", "2026-01-02T03:00:30Z", "2.3.27", "30")]
+        [InlineData("LastCommitTimeFullVersion", "2026-03-04T05:06:07Z", "2026.3004.506", "7")]
+        public void LastCommitTimeModes_AreTheLastCommitTime(string mode, string commitDate, string version, string prerelease)
         {
             var project = _repository.Folder("proj");
-            _repository.Commit("proj", "2026-01-02T03:00:30Z");
-            var task = CreateTask("LastCommitTimePatch", project);
+            _repository.Commit("proj", commitDate);
+            var task = CreateTask(mode, project);
 
             Assert.True(task.Execute());
 
-            Assert.Equal("2.3.27", task.VersionOutput);
-            Assert.Equal("30", task.PrereleaseOutput);
+            Assert.Equal(version, task.VersionOutput);
+            Assert.Equal(prerelease, task.PrereleaseOutput);
         }
 
         [Fact]
@@ -70,19 +72,6 @@ namespace AutoVersion.Task.Tests
 
             Assert.Equal("2.3.12", task.VersionOutput);
             Assert.Equal("2", task.PrereleaseOutput);
-        }
-
-        [Fact]
-        public void LastCommitTimeFullVersion_IsTheLastCommitTime()
-        {
-            var project = _repository.Folder("proj");
-            _repository.Commit("proj", "2026-03-04T05:06:07Z");
-            var task = CreateTask("LastCommitTimeFullVersion", project);
-
-            Assert.True(task.Execute());
-
-            Assert.Equal("2026.3004.506", task.VersionOutput);
-            Assert.Equal("7", task.PrereleaseOutput);
         }
 
         [Fact]
