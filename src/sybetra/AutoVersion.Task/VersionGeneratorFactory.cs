@@ -22,11 +22,11 @@ namespace AutoVersion.Task
             switch (mode)
             {
                 case VersionGenerationMode.LastCommitTimePatch:
-                    return new LastCommitTimePathGenerator(referenceDate, projectPath, additionalPaths,
+                    return new LastCommitTimePatchGenerator(referenceDate, projectPath, additionalPaths,
                                                            versionMajor, versionMinor, versionIncrementPeriod,
                                                            log, gitRunner, trackWorkingTree);
                 case VersionGenerationMode.CurrentTimePatch:
-                    return new CurrentTimePathGenerator(referenceDate, versionMajor, versionMinor, versionIncrementPeriod, log, gitRunner);
+                    return new CurrentTimePatchGenerator(referenceDate, versionMajor, versionMinor, versionIncrementPeriod, log, gitRunner);
                 case VersionGenerationMode.CommitsCountPatch:
                     return new CommitsCountPatchGenerator(referenceDate, projectPath, additionalPaths, addToCommitsCount,
                                                           versionMajor, versionMinor,

@@ -3,11 +3,11 @@ using System;
 
 namespace AutoVersion.Task.VersionGenerators
 {
-    class CurrentTimePathGenerator : BaseTimeBasedPatchGenerator
+    class CurrentTimePatchGenerator : BaseTimeBasedPatchGenerator
     {
         private DateTime ReferenceDate { get; }
 
-        public CurrentTimePathGenerator(
+        public CurrentTimePatchGenerator(
             DateTime referenceDate,
             int versionMajor,
             int versionMinor,

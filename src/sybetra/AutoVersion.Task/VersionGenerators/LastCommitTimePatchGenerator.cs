@@ -6,9 +6,9 @@ using System.Threading.Tasks;
 
 namespace AutoVersion.Task.VersionGenerators
 {
-    class LastCommitTimePathGenerator : BaseTimeBasedPatchGenerator
+    class LastCommitTimePatchGenerator : BaseTimeBasedPatchGenerator
     {
-        public LastCommitTimePathGenerator(
+        public LastCommitTimePatchGenerator(
             DateTime referenceDate,
             string projectPath,
             string[] additionalPaths,
