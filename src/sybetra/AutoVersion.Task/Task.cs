@@ -124,10 +124,10 @@ namespace AutoVersion.Task
                                                             ProjectPath, this.Log, gitRunner, paths.ToArray(),
                                                             TrackWorkingTree);
 
-            if (generator.TryGetVersion(out var version, out var prerelase))
+            if (generator.TryGetVersion(out var version, out var prerelease))
             {
                 VersionOutput = version;
-                PrereleaseOutput = prerelase;
+                PrereleaseOutput = prerelease;
             }
             else
             {

@@ -42,8 +42,8 @@ namespace AutoVersion.Task.VersionGenerators
         public virtual bool DirectoryHasChanges(string projectPath)
             => TryRunCommand($"status --porcelain -- {QuoteArgument(projectPath)}", projectPath, out var result, out var error) && !String.IsNullOrWhiteSpace(result);
 
-        public bool DirectoriesHaveChanges(string baseProjectPaths, params string[] projectPaths)
-            => DirectoryHasChanges(baseProjectPaths) || DirectoriesHaveChanges(projectPaths);
+        public bool DirectoriesHaveChanges(string baseProjectPath, params string[] projectPaths)
+            => DirectoryHasChanges(baseProjectPath) || DirectoriesHaveChanges(projectPaths);
 
         public bool DirectoriesHaveChanges(params string[] projectPaths)
         {
