@@ -9,7 +9,7 @@ namespace AutoVersion.Task.VersionGenerators
         {
         }
 
-        protected override bool TryGetDateTime(out System.DateTime timeStamp)
+        protected override bool TryGetDateTime(out DateTime timeStamp)
         {
             timeStamp = DateTime.Now;
             return true;

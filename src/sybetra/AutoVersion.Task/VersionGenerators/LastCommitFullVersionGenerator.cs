@@ -39,7 +39,7 @@ namespace AutoVersion.Task.VersionGenerators
             {
                 return false;
             }
-            dateTime = (new DateTime(1970, 1, 1)).AddSeconds(timeStamp);
+            dateTime = new DateTime(1970, 1, 1).AddSeconds(timeStamp);
             return true;
         }
 
