@@ -23,8 +23,8 @@ namespace AutoVersion.Task
             {
                 case VersionGenerationMode.LastCommitTimePatch:
                     return new LastCommitTimePatchGenerator(referenceDate, projectPath, additionalPaths,
-                                                           versionMajor, versionMinor, versionIncrementPeriod,
-                                                           log, gitRunner, trackWorkingTree);
+                                                            versionMajor, versionMinor, versionIncrementPeriod,
+                                                            log, gitRunner, trackWorkingTree);
                 case VersionGenerationMode.CurrentTimePatch:
                     return new CurrentTimePatchGenerator(referenceDate, versionMajor, versionMinor, versionIncrementPeriod, log, gitRunner);
                 case VersionGenerationMode.CommitsCountPatch:
